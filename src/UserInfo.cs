@@ -1,0 +1,8 @@
+namespace GatewayConfig
+{
+    internal class UserInfo
+    {
+        public string Name;
+        public string PasswordHash;
+    }
+}
