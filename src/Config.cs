@@ -242,9 +242,8 @@ namespace GatewayConfig
             objXmlTextWriter.WriteEndElement();
             objXmlTextWriter.WriteStartElement("Params");
             WriteParam(objXmlTextWriter, "AnonymousLogin", AnonymousLogin ? "1" : "0");
-            // Only the TCP port and anonymous flag are persisted; the UDP settings keep their
-            // defaults after a save and reload.
             WriteParam(objXmlTextWriter, "ListenTCPport", AcceptTCPPort.ToString());
+            WriteParam(objXmlTextWriter, "ListenUDPport", AcceptUDPPort.ToString());
             objXmlTextWriter.WriteEndElement();
             objXmlTextWriter.WriteStartElement("Users");
             // Hashtable order is not stable, so users may appear in a different order on each

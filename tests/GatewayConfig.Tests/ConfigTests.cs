@@ -84,6 +84,7 @@ namespace GatewayConfig.Tests
             Reset();
             Config.Load();
             Assert.Equal(4000, Config.AcceptTCPPort);
+            Assert.Equal(5000, Config.AcceptUDPPort);
             Assert.False(Config.AnonymousLogin);
             Assert.Equal(2, Config.users.Count);
             Assert.Equal("h1", ((UserInfo) Config.users["ann"]).PasswordHash);
