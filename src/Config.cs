@@ -197,11 +197,9 @@ namespace GatewayConfig
                                     users[info.Name] = info;
                                 }
                             }
-                            // Any end tag ends the users scan, including a self-closing User
-                            // written with a separate end tag, so entries after it would be
-                            // dropped; Save writes each User as an empty element, which gives no
-                            // EndElement.
-                            if (objXmlTextReader.NodeType == XmlNodeType.EndElement)
+                            // The end tag of Users ends the users scan; a User written with its
+                            // own end tag does not.
+                            if ((objXmlTextReader.NodeType == XmlNodeType.EndElement) && (objXmlTextReader.Name == "Users"))
                             {
                                 break;
                             }

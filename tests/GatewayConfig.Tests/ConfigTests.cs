@@ -73,6 +73,16 @@ namespace GatewayConfig.Tests
         }
 
         [Fact]
+        public void LoadReadsUsersAfterAUserWithItsOwnEndTag()
+        {
+            File.WriteAllText(file,
+                "<Gateway><Users><User Name=\"ann\" PwdHash=\"h1\"></User><User Name=\"bob\" PwdHash=\"h2\" /></Users></Gateway>");
+            Config.Load();
+            Assert.Equal(2, Config.users.Count);
+            Assert.Equal("h2", ((UserInfo) Config.users["bob"]).PasswordHash);
+        }
+
+        [Fact]
         public void SaveThenLoadBringsBackPortsFlagAndUsers()
         {
             Config.AcceptTCPPort = 4000;
