@@ -36,6 +36,17 @@ namespace GatewayConfig.Tests
             return info;
         }
 
+        // The values that the Load and Save tests write: ports 4000 and 5000, AnonymousLogin off, ann and bob.
+        private static void AssertLoaded()
+        {
+            Assert.Equal(4000, Config.AcceptTCPPort);
+            Assert.Equal(5000, Config.AcceptUDPPort);
+            Assert.False(Config.AnonymousLogin);
+            Assert.Equal(2, Config.users.Count);
+            Assert.Equal("h1", ((UserInfo) Config.users["ann"]).PasswordHash);
+            Assert.Equal("h2", ((UserInfo) Config.users["bob"]).PasswordHash);
+        }
+
         [Fact]
         public void GetDataPathCreatesTheFolderChain()
         {
@@ -64,12 +75,7 @@ namespace GatewayConfig.Tests
                 "<User Name=\"bob\" PwdHash=\"h2\" />" +
                 "</Users></Gateway>");
             Config.Load();
-            Assert.Equal(4000, Config.AcceptTCPPort);
-            Assert.Equal(5000, Config.AcceptUDPPort);
-            Assert.False(Config.AnonymousLogin);
-            Assert.Equal(2, Config.users.Count);
-            Assert.Equal("h1", ((UserInfo) Config.users["ann"]).PasswordHash);
-            Assert.Equal("h2", ((UserInfo) Config.users["bob"]).PasswordHash);
+            AssertLoaded();
         }
 
         [Fact]
@@ -93,12 +99,7 @@ namespace GatewayConfig.Tests
             Config.Save();
             Reset();
             Config.Load();
-            Assert.Equal(4000, Config.AcceptTCPPort);
-            Assert.Equal(5000, Config.AcceptUDPPort);
-            Assert.False(Config.AnonymousLogin);
-            Assert.Equal(2, Config.users.Count);
-            Assert.Equal("h1", ((UserInfo) Config.users["ann"]).PasswordHash);
-            Assert.Equal("h2", ((UserInfo) Config.users["bob"]).PasswordHash);
+            AssertLoaded();
         }
     }
 }
