@@ -82,7 +82,7 @@ namespace GatewayConfig
             string str = GetDataPath() + @"\config.xml";
             if (File.Exists(str))
             {
-                XmlTextReader objXmlTextReader = new XmlTextReader(str);
+                using XmlTextReader objXmlTextReader = new XmlTextReader(str);
                 // DTD and external entity references in the file are not fetched, because no
                 // resolver is set.
                 objXmlTextReader.XmlResolver = null;
@@ -129,8 +129,8 @@ namespace GatewayConfig
                                                 if (s == "ListenUDPport")
                                                 {
                                                     // int.Parse throws on an empty or non-numeric Value,
-                                                    // which aborts the whole load and leaves the reader
-                                                    // open.
+                                                    // which aborts the whole load; the using closes the
+                                                    // reader.
                                                     AcceptUDPPort = int.Parse(str3);
                                                 }
                                                 else if (s == "AnonymousLogin")
