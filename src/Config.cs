@@ -79,10 +79,10 @@ namespace GatewayConfig
 
         public static void Load()
         {
-            string str = GetDataPath() + @"\config.xml";
-            if (File.Exists(str))
+            string fileName = GetDataPath() + @"\config.xml";
+            if (File.Exists(fileName))
             {
-                using XmlTextReader objXmlTextReader = new XmlTextReader(str);
+                using XmlTextReader objXmlTextReader = new XmlTextReader(fileName);
                 // DTD and external entity references in the file are not fetched, because no
                 // resolver is set.
                 objXmlTextReader.XmlResolver = null;
@@ -95,14 +95,14 @@ namespace GatewayConfig
                     {
                         while (objXmlTextReader.Read())
                         {
-                            string str2;
-                            string str3;
+                            string name;
+                            string value;
                             if (objXmlTextReader.NodeType == XmlNodeType.Element)
                             {
                                 if (objXmlTextReader.Name == "Param")
                                 {
-                                    str2 = "";
-                                    str3 = "";
+                                    name = "";
+                                    value = "";
                                     // Assumes each Param carries at least one attribute; with
                                     // none, MoveToFirstAttribute leaves the reader on the element
                                     // and the loop checks the element's own name once.
@@ -111,38 +111,37 @@ namespace GatewayConfig
                                     {
                                         if (objXmlTextReader.Name == "Name")
                                         {
-                                            str2 = objXmlTextReader.Value;
+                                            name = objXmlTextReader.Value;
                                         }
                                         if (objXmlTextReader.Name == "Value")
                                         {
-                                            str3 = objXmlTextReader.Value;
+                                            value = objXmlTextReader.Value;
                                         }
                                     }
                                     while (objXmlTextReader.MoveToNextAttribute());
-                                    if (str2 != "")
+                                    if (name != "")
                                     {
-                                        string s = str2;
-                                        if (s != null)
+                                        if (name != null)
                                         {
-                                            if (!(s == "ListenTCPport"))
+                                            if (!(name == "ListenTCPport"))
                                             {
-                                                if (s == "ListenUDPport")
+                                                if (name == "ListenUDPport")
                                                 {
                                                     // int.Parse throws on an empty or non-numeric Value,
                                                     // which aborts the whole load; the using closes the
                                                     // reader.
-                                                    AcceptUDPPort = int.Parse(str3);
+                                                    AcceptUDPPort = int.Parse(value);
                                                 }
-                                                else if (s == "AnonymousLogin")
+                                                else if (name == "AnonymousLogin")
                                                 {
                                                     // Only the exact value 1 enables anonymous login; 0
                                                     // or any other number disables it.
-                                                    AnonymousLogin = int.Parse(str3) == 1;
+                                                    AnonymousLogin = int.Parse(value) == 1;
                                                 }
                                             }
                                             else
                                             {
-                                                AcceptTCPPort = int.Parse(str3);
+                                                AcceptTCPPort = int.Parse(value);
                                             }
                                         }
                                         // Params with an empty Name, or names not listed here, are
@@ -166,31 +165,31 @@ namespace GatewayConfig
                     {
                         while (objXmlTextReader.Read())
                         {
-                            string str4;
-                            string str5;
+                            string name;
+                            string pwdHash;
                             UserInfo info;
                             if ((objXmlTextReader.NodeType == XmlNodeType.Element) && (objXmlTextReader.Name == "User"))
                             {
-                                str4 = "";
-                                str5 = "";
+                                name = "";
+                                pwdHash = "";
                                 objXmlTextReader.MoveToFirstAttribute();
                                 do
                                 {
                                     if (objXmlTextReader.Name == "Name")
                                     {
-                                        str4 = objXmlTextReader.Value;
+                                        name = objXmlTextReader.Value;
                                     }
                                     if (objXmlTextReader.Name == "PwdHash")
                                     {
-                                        str5 = objXmlTextReader.Value;
+                                        pwdHash = objXmlTextReader.Value;
                                     }
                                 }
                                 while (objXmlTextReader.MoveToNextAttribute());
-                                if (str4 != "")
+                                if (name != "")
                                 {
                                     info = new UserInfo();
-                                    info.Name = str4;
-                                    info.PasswordHash = str5;
+                                    info.Name = name;
+                                    info.PasswordHash = pwdHash;
                                     // Keyed by name, so a duplicate name in the file replaces the
                                     // earlier entry and the last one wins. Entries are added to
                                     // whatever is already in the table; it is not cleared first.
