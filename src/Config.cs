@@ -3,7 +3,6 @@ namespace GatewayConfig
     using System;
     using System.Collections;
     using System.IO;
-    using System.Text;
     using System.Xml;
 
     internal class Config
@@ -228,7 +227,7 @@ namespace GatewayConfig
         {
             string dataPath = GetDataPath();
             // A null encoding makes the writer use UTF-8; the file is overwritten each time.
-            XmlTextWriter objXmlTextWriter = new XmlTextWriter(dataPath + @"\config.xml", (Encoding) null);
+            XmlTextWriter objXmlTextWriter = new XmlTextWriter(dataPath + @"\config.xml", null);
             objXmlTextWriter.Formatting = Formatting.Indented;
             objXmlTextWriter.WriteStartDocument();
             // The root element is not checked by Load, which only looks for the Params and Users
